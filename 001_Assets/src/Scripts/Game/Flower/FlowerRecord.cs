@@ -1,0 +1,5 @@
+public enum FlowerRecordState
+{
+    Loose,
+    InContainer,
+}

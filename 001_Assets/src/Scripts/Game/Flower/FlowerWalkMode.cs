@@ -1,0 +1,6 @@
+public enum FlowerWalkMode
+{
+    ShoveFlowers,
+    ClimbFlowers,
+    PassThrough,
+}

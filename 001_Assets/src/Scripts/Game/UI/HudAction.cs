@@ -1,0 +1,25 @@
+// The actions the HUD can show a prompt for.
+public enum HudAction
+{
+    Interact = 0,
+    Drop = 1,
+    CycleUp = 2,
+    CycleDown = 3,
+    Pause = 4,
+    Paint = 5,
+    CycleSideways = 6,
+    CycleVertical = 7,
+    ToggleSwatch = 8,
+    Reroll = 9,
+    MenuNavigate = 10,
+    MenuSelect = 11,
+    MenuBack = 12,
+    Progress = 13,
+    Photo = 14,
+    FlyUp = 15,
+    FlyDown = 16,
+    Move = 17,
+    Focus = 18,
+    Eject = 19,
+    MenuTabs = 20,
+}
