@@ -259,7 +259,7 @@ public class FrontEnd : MonoBehaviour
     {
         SetMainMenuVisible(false);
         // Opened from the title screen without pausing time.
-        optionsMenu.Show(12, ReturnToMainMenu, pauseTimeWhileOpen: false);
+        optionsMenu.Show(12, ReturnToMainMenu);
     }
 
     // ------------------------------------------------------------------ buttons

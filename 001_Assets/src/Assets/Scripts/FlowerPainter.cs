@@ -60,6 +60,21 @@ public class FlowerPainter : MonoBehaviour
 
     private void Update()
     {
+        // F8 and the page/backspace keys are bound to nothing in GameInputs.
+        Keyboard keyboard = Keyboard.current;
+        if (keyboard == null) return;
+        if (keyboard[Key.F8].wasPressedThisFrame)
+        {
+            paintModeActive = !paintModeActive;
+            if (!paintModeActive) PutAwayPreview(); // a held preview would keep PlayerCarry suspended
+        }
+        if (!paintModeActive) return;
+        HandleHoldToggle();
+        if (heldPreview != null) HandleHeldFlower();
+        else { HandleTypeToggles(); HandleSpray(); }
+        if (keyboard[Key.Backspace].wasPressedThisFrame) UndoLastBurst();
+        if (keyboard[Key.PageUp].wasPressedThisFrame) typePage = (typePage + PageCount - 1) % PageCount;
+        if (keyboard[Key.PageDown].wasPressedThisFrame) typePage = (typePage + 1) % PageCount;
     }
 
     private void LateUpdate()

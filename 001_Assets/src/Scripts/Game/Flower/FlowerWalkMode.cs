@@ -1,6 +1,0 @@
-public enum FlowerWalkMode
-{
-    ShoveFlowers,
-    ClimbFlowers,
-    PassThrough,
-}
