@@ -53,6 +53,23 @@ namespace UnityEngine.StandIn
             }
         }
 
+        // A prefab asset: the hierarchy leaves the scene (not found, sent nothing, kept across loads) and
+        // Instantiate copies it active. Build it inactive so nothing in it wakes first.
+        public static GameObject MakePrefab(GameObject root)
+        {
+            var all = new List<GameObject>();
+            Gather(root, all);
+            foreach (var g in all)
+            {
+                gameObjects.Remove(g);
+                foreach (var c in g.components)
+                    if (c is MonoBehaviour mb) { behaviours.Remove(mb); starting.Remove(mb); }
+            }
+            root.isAsset = true;
+            root.selfActive = true;
+            return root;
+        }
+
         // One frame of 1/60 s.
         public static void Step()
         {

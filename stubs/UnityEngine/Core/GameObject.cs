@@ -11,7 +11,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal List<Component> components = new List<Component>();
-        internal bool selfActive = true, constructing, dontDestroy;
+        internal bool selfActive = true, constructing, dontDestroy, isAsset;
         internal string sceneName;
 
         public int layer { get; set; }
@@ -41,7 +41,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!selfActive) return false;
+                if (!selfActive || isAsset) return false;
                 var p = transform.parent;
                 return p is null || p.gameObject.activeInHierarchy;
             }

@@ -231,8 +231,8 @@ namespace UnityEngine.Rendering
         static byte[] Read(Texture src, int mipIndex, TextureFormat format)
         {
             if (src == null || mipIndex != 0) return null;
+            if (format == TextureFormat.RGBA32) return src.gpu != null ? (byte[])src.gpu.Clone() : new byte[src.width * src.height * 4];
             byte[] rgba = src.gpu ?? new byte[src.width * src.height * 4];
-            if (format == TextureFormat.RGBA32) return (byte[])rgba.Clone();
             if (format != TextureFormat.Alpha8) return null;
             byte[] alpha = new byte[rgba.Length / 4];
             for (int i = 0; i < alpha.Length; i++) alpha[i] = rgba[i * 4 + 3];
@@ -255,6 +255,8 @@ namespace UnityEngine.Rendering
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct
         {
             if (data == null) throw new InvalidOperationException("AsyncGPUReadbackRequest: the request failed");
+            // A view on the request's buffer, as in Unity.
+            if (data is T[] same) return new NativeArray<T>(same);
             return new NativeArray<T>(MemoryMarshal.Cast<byte, T>(data).ToArray());
         }
     }
