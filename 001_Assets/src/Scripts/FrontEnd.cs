@@ -188,7 +188,11 @@ public class FrontEnd : MonoBehaviour
 
     private void BuildPlainMenu()
     {
-        if (canvas != null) Destroy(canvas.gameObject);
+        if (canvas != null)
+        {
+            Destroy(canvas.gameObject);
+            otherGamePromo = null;   // it hung off the old panel, so it goes with it
+        }
 
         canvas = RuntimeUI.CreateCanvas("FrontEndCanvas", 10);
         canvas.transform.SetParent(transform, false);
