@@ -32,12 +32,6 @@ public class AudioTests : GameTest
         return manager;
     }
 
-    static float Bus(string name)
-    {
-        UnwiseAudioManager.instance.mainMixer.GetFloat(name + "_Volume", out float db);
-        return db;
-    }
-
     [Fact]
     public void J24_Audio_AmbienceMusicPlaylistAndVolumesInTheShop()
     {

@@ -26,11 +26,8 @@ public class FrontEndTests : GameTest
         SaveManager.currentSlot = null;
     }
 
-    static void Click(string label, float seconds = 0.2f)
-    {
-        Assert.Equal("", Do("click " + label));
-        Engine.Run(seconds);
-    }
+    // Menus here get a little longer to settle than the base's default.
+    static new void Click(string label, float seconds = 0.2f) => GameTest.Click(label, seconds);
 
     // Runs frames until the condition holds, at most the given seconds.
     static bool RunUntil(Func<bool> done, float seconds)
@@ -39,11 +36,7 @@ public class FrontEndTests : GameTest
         return done();
     }
 
-    static void Press(string path, float seconds = 0.1f)
-    {
-        Do("press " + path);
-        Engine.Run(seconds);
-    }
+    static new void Press(string path, float seconds = 0.1f) => GameTest.Press(path, seconds);
 
     [Fact]
     public void J01_Boot_SplashCardFadesIntoTheFrontEnd()

@@ -57,6 +57,25 @@ public abstract class GameTest : IDisposable
         return Commands.Run(command);
     }
 
+    // A key or button press as the host gives it, then a moment for the game to answer.
+    protected static void Press(string path, float seconds = 0.05f)
+    {
+        Do("press " + path);
+        Engine.Run(seconds);
+    }
+
+    protected static void Click(string label, float seconds = 0.05f)
+    {
+        Assert.Equal("", Do("click " + label));
+        Engine.Run(seconds);
+    }
+
+    protected static float Bus(string name)
+    {
+        UnwiseAudioManager.instance.mainMixer.GetFloat(name + "_Volume", out float db);
+        return db;
+    }
+
     protected static string Screen
     {
         get { return ScreenDump.Text(); }

@@ -8,24 +8,6 @@ public class PauseAndPhotoTests : GameTest
 {
     static string Saves => Path.Combine(DataFolder, "saves");
 
-    static void Press(string key)
-    {
-        Do("press " + key);
-        Engine.Run(0.05f);
-    }
-
-    static void Click(string label)
-    {
-        Assert.Equal("", Do("click " + label));
-        Engine.Run(0.05f);
-    }
-
-    static float Bus(string name)
-    {
-        UnwiseAudioManager.instance.mainMixer.GetFloat(name + "_Volume", out float db);
-        return db;
-    }
-
     [Fact]
     public void J21_PauseMenu_ResumeSaveNotesPhotoOptionsAndQuit()
     {

@@ -20,12 +20,6 @@ public class ShopJobsTests : GameTest
     // Long enough for the first-visit hints to have had their turn.
     static void Shop() => Start("FlowerShop", 15f);
 
-    static void Press(string key, float seconds = 0.05f)
-    {
-        Do("press " + key);
-        Engine.Run(seconds);
-    }
-
     static void Use(string target, float seconds = 0.05f)
     {
         Assert.Equal("", Do("goto " + target));

@@ -7,12 +7,6 @@ using Xunit;
 
 public class WorldHelpersTests : GameTest
 {
-    static void Press(string key)
-    {
-        Do("press " + key);
-        Engine.Run(0.05f);
-    }
-
     static GameObject Named(string name) =>
         Array.Find(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == name).gameObject;
 
