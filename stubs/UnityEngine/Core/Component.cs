@@ -102,7 +102,5 @@ namespace UnityEngine
         {
             if (routine != null && ReferenceEquals(routine.owner, this)) routine.Stop();
         }
-
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
         static float scale = 1f;
 
         public static float time => (float)timeD;
-        public static float unscaledTime => (float)unscaledD;
         public static float deltaTime { get; private set; } = (float)Frame;
         public static float unscaledDeltaTime { get; private set; } = (float)Frame;
         public static int frameCount { get; private set; }

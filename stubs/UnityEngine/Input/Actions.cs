@@ -35,7 +35,6 @@ namespace UnityEngine.InputSystem
         internal readonly InputActionMap map;
         bool pressed;
         int pressedFrame = -1;
-        int releasedFrame = -1;
 
         internal InputAction(InputActionMap map, string name, InputActionType type)
         {
@@ -63,7 +62,6 @@ namespace UnityEngine.InputSystem
             enabled = true;
             InputFeed.enabledActions.Add(this);
             pressedFrame = -1;
-            releasedFrame = -1;
             pressed = IsPressed();
         }
 
@@ -107,9 +105,7 @@ namespace UnityEngine.InputSystem
 
         public bool WasPressedThisFrame() => enabled && pressedFrame == InputFeed.frame;
 
-        public bool WasReleasedThisFrame() => enabled && releasedFrame == InputFeed.frame;
-
-        // Called by the feed after each input change: notes crossings of the press point.
+        // Called by the feed after each input change: notes when the press point is crossed.
         internal void Evaluate()
         {
             bool now = IsPressed();
@@ -117,20 +113,15 @@ namespace UnityEngine.InputSystem
             {
                 pressedFrame = InputFeed.frame;
             }
-            else if (!now && pressed)
-            {
-                releasedFrame = InputFeed.frame;
-            }
             pressed = now;
         }
 
-        // Takes the current state as the starting point without reporting a press or release.
+        // Takes the current state as the starting point without reporting a press.
         internal void Rebaseline(bool clearFrames)
         {
             if (clearFrames)
             {
                 pressedFrame = -1;
-                releasedFrame = -1;
             }
             pressed = IsPressed();
         }

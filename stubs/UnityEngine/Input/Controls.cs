@@ -9,7 +9,6 @@ namespace UnityEngine.InputSystem.Controls
     {
         float value;
         int pressedFrame = -1;
-        int releasedFrame = -1;
 
         internal ButtonControl(string name, InputControl parent, params string[] aliases)
             : base(name, parent, aliases)
@@ -20,13 +19,11 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool wasPressedThisFrame => pressedFrame == InputFeed.frame;
 
-        public bool wasReleasedThisFrame => releasedFrame == InputFeed.frame;
-
         internal override float Read() => value;
 
         internal override float Magnitude => value;
 
-        // Sets the value, noting a press or release in the current input frame.
+        // Sets the value, noting a press in the current input frame.
         internal void Set(float newValue)
         {
             bool was = isPressed;
@@ -34,10 +31,6 @@ namespace UnityEngine.InputSystem.Controls
             if (isPressed && !was)
             {
                 pressedFrame = InputFeed.frame;
-            }
-            else if (!isPressed && was)
-            {
-                releasedFrame = InputFeed.frame;
             }
             if (device is Keyboard keyboard && !(this is AnyKeyControl))
             {
@@ -49,7 +42,6 @@ namespace UnityEngine.InputSystem.Controls
         {
             value = 0f;
             pressedFrame = -1;
-            releasedFrame = -1;
         }
     }
 

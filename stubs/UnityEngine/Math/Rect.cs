@@ -51,6 +51,5 @@ namespace UnityEngine
         public int top { get; set; }
         public int bottom { get; set; }
         public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 }

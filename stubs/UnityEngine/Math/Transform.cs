@@ -219,21 +219,6 @@ namespace UnityEngine
 
         public int GetSiblingIndex() => parentTransform is null ? 0 : parentTransform.Kids().IndexOf(this);
 
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform is null)
-            {
-                return;
-            }
-            List<Transform> list = parentTransform.Kids();
-            list.Remove(this);
-            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-        }
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
         // Path of child names separated by '/', inactive children included.
         public Transform Find(string n)
         {

@@ -82,7 +82,6 @@ namespace UnityEngine
 
         public IList<UIVertex> verts => m_Verts;
         public int vertexCount => m_Verts.Count;
-        public int lineCount { get; private set; }
 
         public bool Populate(string str, TextGenerationSettings settings)
         {
@@ -100,7 +99,6 @@ namespace UnityEngine
                 int fit = (int)(height / lineHeight + 0.001f);
                 if (lines.Count > fit) lines.RemoveRange(fit, lines.Count - fit);
             }
-            lineCount = lines.Count;
 
             int column = (int)settings.textAnchor % 3;
             int row = (int)settings.textAnchor / 3;

@@ -41,18 +41,6 @@ namespace UnityEngine.UI
         // Unwrapped width of the longest line.
         public virtual float preferredWidth => TextLayout.Width(m_Text, fontSize);
 
-        // Height of the lines wrapped at the rect's width.
-        public virtual float preferredHeight
-        {
-            get
-            {
-                if (m_Text.Length == 0) return 0f;
-                float width = UIRect.Size(transform).x;
-                int lines = TextLayout.Lines(m_Text, fontSize, width, horizontalOverflow == HorizontalWrapMode.Wrap).Count;
-                return lines * TextLayout.LineHeight(fontSize, lineSpacing);
-            }
-        }
-
         public TextGenerationSettings GetGenerationSettings(Vector2 extents)
         {
             RectTransform rt = rectTransform;

@@ -72,15 +72,6 @@ namespace UnityEngine.StandIn
             return true;
         }
 
-        // Moves the pointer over the control labelled `label` (IPointerExit/IPointerEnter).
-        public static bool PointerEnter(string label)
-        {
-            GameObject target = FindTarget(label);
-            if (target == null) return false;
-            Hover(target, new PointerEventData(EventSystem.current));
-            return true;
-        }
-
         static List<Canvas> RootCanvases()
         {
             return Object.FindObjectsByType<Canvas>(FindObjectsSortMode.None)

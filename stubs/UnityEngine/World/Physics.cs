@@ -36,8 +36,6 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(layerName)) return -1;
             return Array.IndexOf(names, layerName);
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
     }
 
     // A collider's world shape: an oriented box (axes, half sizes) or a sphere (radius in hx).

@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public float aperture { get; set; } = 16f;
         public float focusDistance { get; set; } = 10f;
         public bool usePhysicalProperties { get; set; }

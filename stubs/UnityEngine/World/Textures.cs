@@ -54,15 +54,11 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
 
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
-
         public void SetPixels(Color[] colors)
         {
             if (colors == null || colors.Length != pixels.Length) throw new ArgumentException("Texture2D.SetPixels: wrong pixel count");
             Array.Copy(colors, pixels, pixels.Length);
         }
-
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         // Uploads the pixels: what Graphics.Blit and readbacks see.
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)

@@ -25,8 +25,6 @@ public static class FlowerProgress
     public static IReadOnlyList<Tally> Species => tallies;
     // Loose, carried or wrongly placed flowers of a species whose baskets still have room.
     public static IReadOnlyList<CarryableItem> Unsorted => unsorted;
-    public static int Total { get; private set; }
-    public static int Placed { get; private set; }
     public static int Remaining { get; private set; }
     // Every basket in the scene holds its own species in every slot.
     public static bool AllBasketsFilled { get; private set; }
@@ -47,7 +45,7 @@ public static class FlowerProgress
         lastScanTime = Time.realtimeSinceStartup;
         tallies.Clear();
         unsorted.Clear();
-        Total = Placed = Remaining = 0;
+        Remaining = 0;
 
         FlowerContainer[] baskets = Object.FindObjectsByType<FlowerContainer>(FindObjectsSortMode.None);
         AllBasketsFilled = baskets.Length > 0;
@@ -75,8 +73,6 @@ public static class FlowerProgress
 
         foreach (Tally tally in tallies)
         {
-            Total += tally.total;
-            Placed += tally.placed;
             Remaining += tally.Remaining;
         }
 
