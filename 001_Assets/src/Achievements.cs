@@ -28,7 +28,6 @@ public static class Achievements
             catch (Exception e)
             {
                 Debug.LogWarning("Achievements: " + file + " could not be read (" + e.Message + "); it is kept aside.");
-                state = new ConsoleMilestoneState();
                 damaged = true;
             }
         }

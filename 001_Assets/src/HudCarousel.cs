@@ -7,8 +7,9 @@ using UnityEngine.UI;
 public class HudCarousel : MonoBehaviour
 {
     public FlowerIconSet iconSet;
-    public PlayerCarry carry;
-    public Color chalkColor = Color.white;
+
+    PlayerCarry carry;
+    Color chalkColor;
 
     const float SelectedSize = 72f;
     const float NeighbourSize = 46f;
@@ -21,7 +22,7 @@ public class HudCarousel : MonoBehaviour
     string shownCount;
     Sprite fallbackIcon;
 
-    public static HudCarousel Create(Transform parent, FlowerIconSet iconSet, Color chalkColor)
+    public static HudCarousel Create(Transform parent, Color chalkColor)
     {
         GameObject go = new GameObject("Carousel");
         RectTransform rect = go.AddComponent<RectTransform>();
@@ -31,7 +32,6 @@ public class HudCarousel : MonoBehaviour
         rect.sizeDelta = new Vector2(300f, 290f);
 
         HudCarousel carousel = go.AddComponent<HudCarousel>();
-        carousel.iconSet = iconSet;
         carousel.chalkColor = chalkColor;
         carousel.Build(rect);
         return carousel;

@@ -16,8 +16,6 @@ public class HudController : MonoBehaviour
     public float savedToastSeconds = 1.6f;
     [Tooltip("Seconds between recounts while the progress panel is held open.")]
     public float progressRefreshInterval = 0.5f;
-    [Tooltip("Flower icons for the carousel. Left empty, the scene's FlowerIconSet is used.")]
-    public FlowerIconSet iconSet;
 
     public HudCarousel carousel;
 
@@ -54,8 +52,7 @@ public class HudController : MonoBehaviour
     void Start()
     {
         // The scene's flowers and icons are all in place by the first frame.
-        if (iconSet == null) iconSet = FindFirstObjectByType<FlowerIconSet>();
-        carousel.iconSet = iconSet;
+        carousel.iconSet = FindFirstObjectByType<FlowerIconSet>();
         sortedCounter.Recount();
     }
 
@@ -113,7 +110,7 @@ public class HudController : MonoBehaviour
         progressLines.resizeTextForBestFit = false;
         progressPanel.gameObject.SetActive(false);
 
-        carousel = HudCarousel.Create(root, iconSet, chalkColor);
+        carousel = HudCarousel.Create(root, chalkColor);
     }
 
     Text Label(Transform parent, string name, Vector2 anchor, Vector2 position, Vector2 size, int fontSize, TextAnchor alignment)

@@ -27,10 +27,6 @@ public class SpeciesTag : MonoBehaviour
                 break;
             }
         }
-        if (basket == null)
-        {
-            basket = GetComponentInParent<FlowerContainer>(true);
-        }
         label = GetComponentInChildren<Text>(true);
         if (label == null)
         {

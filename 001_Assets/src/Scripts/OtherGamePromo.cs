@@ -5,7 +5,7 @@ using UnityEngine.UI;
 // Choosing it opens the game's store page.
 public static class OtherGamePromo
 {
-    public const string StoreUrl = "https://store.steampowered.com/developer/cytator";
+    const string StoreUrl = "https://store.steampowered.com/developer/cytator";
     const string PictureResource = "UI/OtherGamePromo";
     const float Margin = 48f;
     static readonly Vector2 PictureSize = new Vector2(320f, 180f);

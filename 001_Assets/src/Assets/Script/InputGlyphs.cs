@@ -89,11 +89,18 @@ public static class InputGlyphs
         return words.ToString();
     }
 
-    public static string For(HudAction action) => For(action, GameInputs.IsUsingGamepad);
-
-    public static string For(HudAction action, bool gamepad)
+    public static string For(HudAction action)
     {
-        return gamepad ? KeyName(GamepadPath(action)) : KeyboardName(action);
+        if (!GameInputs.IsUsingGamepad)
+        {
+            return KeyboardName(action);
+        }
+        // The tabs step back on one shoulder and on with the other, as Q and E do on the keyboard.
+        if (action == HudAction.MenuTabs)
+        {
+            return KeyName("<Gamepad>/leftShoulder") + "/" + KeyName("<Gamepad>/rightShoulder");
+        }
+        return KeyName(GamepadPath(action));
     }
 
     // Fixed gamepad buttons, as GameInputs and PlatformMenuInput bind them.
@@ -119,7 +126,6 @@ public static class InputGlyphs
             case HudAction.Focus: return "<Gamepad>/leftTrigger";
             case HudAction.Eject: return "<Gamepad>/rightShoulder";
             case HudAction.MenuNavigate: return "<Gamepad>/leftStick";
-            case HudAction.MenuTabs: return "<Gamepad>/leftShoulder";
             default: return "<Gamepad>/dpad";
         }
     }

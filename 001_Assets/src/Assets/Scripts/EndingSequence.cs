@@ -16,10 +16,8 @@ public class EndingSequence : MonoBehaviour
     [Tooltip("Seconds between checks of the baskets. The sign waits at most this long to become ready.")]
     public float recheckSeconds = 0.5f;
 
-    bool opening;
-
     /// The sign can be turned: every basket is correctly filled and the shop is not yet open.
-    public bool SignReady => !opening && !GameProgress.Finished && FlowerProgress.AllBasketsFilled;
+    public bool SignReady => !GameProgress.Finished && FlowerProgress.AllBasketsFilled;
 
     void Awake()
     {
@@ -36,7 +34,7 @@ public class EndingSequence : MonoBehaviour
 
     void Update()
     {
-        if (!opening && !GameProgress.Finished)
+        if (!GameProgress.Finished)
         {
             FlowerProgress.Refresh(recheckSeconds);
         }
@@ -44,7 +42,7 @@ public class EndingSequence : MonoBehaviour
 
     public void OpenTheShop(DoorSign sign)
     {
-        if (sign == null || !SignReady)
+        if (!SignReady)
         {
             return;
         }
@@ -53,7 +51,6 @@ public class EndingSequence : MonoBehaviour
 
     IEnumerator OpenRoutine(DoorSign sign)
     {
-        opening = true;
         sign.Spin();
         GameProgress.Finished = true;
         Achievements.Unlock("ACH_SHOP_OPEN");
@@ -62,7 +59,6 @@ public class EndingSequence : MonoBehaviour
 
         yield return new WaitForSeconds(sign.TotalDuration);
         HudController.Instance?.ShowToast(GameText.Get(endingLineKey), endingLineSeconds);
-        opening = false;
     }
 
     // The same path as GameFlow's saves: nothing while saving is suspended or storage is not up,
@@ -94,16 +90,9 @@ public class EndingSequence : MonoBehaviour
     /// A loaded finished game: the shop is already open, so every door sign shows its open face.
     public void RefreshFromProgress()
     {
-        if (!GameProgress.Finished)
-        {
-            return;
-        }
         foreach (DoorSign sign in FindObjectsByType<DoorSign>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
-            if (!sign.Spun)
-            {
-                sign.SetOpenInstantly();
-            }
+            sign.RefreshFromProgress();
         }
     }
 }

@@ -176,11 +176,7 @@ public static class GameOptions
     // Loudness is heard logarithmically; -80 dB is the mixer's silence.
     static float ToDecibels(float volume)
     {
-        if (volume <= 0.0001f)
-        {
-            return -80f;
-        }
-        return Mathf.Max(-80f, 20f * (float)System.Math.Log10(volume));
+        return volume <= 0.0001f ? -80f : 20f * (float)System.Math.Log10(volume);
     }
 
     // ------------------------------------------------------------------ game

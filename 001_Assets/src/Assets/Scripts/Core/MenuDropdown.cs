@@ -13,7 +13,6 @@ public class MenuDropdown : Selectable, IPointerClickHandler, ISubmitHandler
     const float ListWidth = 300f;
 
     static MenuDropdown open;
-    static RectTransform openList;
 
     public Text valueLabel;
 
@@ -24,19 +23,8 @@ public class MenuDropdown : Selectable, IPointerClickHandler, ISubmitHandler
     RectTransform list;
     readonly List<Selectable> rows = new List<Selectable>();
 
-    public static bool AnyOpen
-    {
-        get
-        {
-            // A menu torn down while its list was open leaves nothing open.
-            if (open == null && openList != null)
-            {
-                Destroy(openList.gameObject);
-                openList = null;
-            }
-            return open != null && open.list != null;
-        }
-    }
+    // The list hangs on the dropdown's canvas, so a menu torn down takes both and leaves nothing open.
+    public static bool AnyOpen => open != null && open.list != null;
 
     // Closes the open list without changing its value; true when there was one.
     public static bool CloseOpen()
@@ -79,7 +67,6 @@ public class MenuDropdown : Selectable, IPointerClickHandler, ISubmitHandler
         Canvas canvas = GetComponentInParent<Canvas>();
         list = RuntimeUI.CreatePanel(canvas != null ? canvas.transform : transform.parent, "DropdownList");
         open = this;
-        openList = list;
 
         // A clear full-screen catcher: a click that misses the rows closes the list.
         Image catcher = list.gameObject.AddComponent<Image>();
@@ -133,7 +120,6 @@ public class MenuDropdown : Selectable, IPointerClickHandler, ISubmitHandler
         if (open == this)
         {
             open = null;
-            openList = null;
         }
         // Hand focus back to the box so navigation carries on from here.
         if (focusInList) events.SetSelectedGameObject(gameObject);

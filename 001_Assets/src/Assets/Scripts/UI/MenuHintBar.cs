@@ -2,9 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-// A line of key glyphs and what they do, along the bottom of a menu. A settled bar shows the keys of
-// the device in use and follows a switch between pad and keyboard; an unsettled one shows both at once.
-// Rebinding a key redraws it too.
+// A line of key glyphs and what they do, along the bottom of a menu. It shows the keys of the device
+// in use and follows a switch between pad and keyboard; rebinding a key redraws it too.
 public class MenuHintBar : MonoBehaviour
 {
     const int FontSize = 24;
@@ -14,26 +13,21 @@ public class MenuHintBar : MonoBehaviour
     static readonly Color LabelColor = new Color(0.58f, 0.55f, 0.49f);
 
     (HudAction action, string label)[] hints;
-    bool settled;
     bool drawnForGamepad;
     int drawnBindingsVersion;
     RectTransform line;
 
-    // The usual trio: navigate, select, back.
+    // The usual trio: navigate, select, back. Every caller passes settled: true, the bar that follows
+    // the device in use.
     public static MenuHintBar Create(Transform parent, bool settled)
     {
-        return Build(parent, settled,
+        return Create(parent,
             (HudAction.MenuNavigate, GameText.Get("hint.navigate")),
             (HudAction.MenuSelect, GameText.Get("hint.select")),
             (HudAction.MenuBack, GameText.Get("hint.back")));
     }
 
     public static MenuHintBar Create(Transform parent, params (HudAction action, string label)[] hints)
-    {
-        return Build(parent, true, hints);
-    }
-
-    static MenuHintBar Build(Transform parent, bool settled, params (HudAction action, string label)[] hints)
     {
         var go = new GameObject("MenuHintBar");
         var rect = go.AddComponent<RectTransform>();
@@ -46,14 +40,13 @@ public class MenuHintBar : MonoBehaviour
 
         var bar = go.AddComponent<MenuHintBar>();
         bar.hints = hints;
-        bar.settled = settled;
         bar.Draw();
         return bar;
     }
 
     void Update()
     {
-        if ((settled && GameInputs.IsUsingGamepad != drawnForGamepad) || GameInputs.KeyBindingsVersion != drawnBindingsVersion)
+        if (GameInputs.IsUsingGamepad != drawnForGamepad || GameInputs.KeyBindingsVersion != drawnBindingsVersion)
         {
             Draw();
         }
@@ -71,11 +64,7 @@ public class MenuHintBar : MonoBehaviour
         var pieces = new List<RectTransform>();
         foreach (var hint in hints)
         {
-            string glyph = settled
-                ? InputGlyphs.For(hint.action)
-                : InputGlyphs.For(hint.action, false) + " / " + InputGlyphs.For(hint.action, true);
-
-            Text key = RuntimeUI.CreateLabel(line, glyph, FontSize, Vector2.zero, new Vector2(400f, 36f));
+            Text key = RuntimeUI.CreateLabel(line, InputGlyphs.For(hint.action), FontSize, Vector2.zero, new Vector2(400f, 36f));
             key.resizeTextForBestFit = false;
             key.color = RuntimeUI.PlaqueTextColor;
             float keyWidth = key.preferredWidth + GlyphPadding;

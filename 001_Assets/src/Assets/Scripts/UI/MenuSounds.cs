@@ -19,20 +19,15 @@ public static class MenuSounds
         control.gameObject.AddComponent<Hook>();
     }
 
-    public static void PlayMove() => Post(MoveEvent);
+    static void PlayMove() => Post(MoveEvent);
 
     public static void PlayPress() => Post(PressEvent);
 
     static void Post(string eventName)
     {
-        if (UnwiseAudioManager.instance == null)
+        if (UnwiseAudioManager.instance != null)
         {
-            return;
-        }
-        AudioEvent audioEvent = UnwiseAudioManager.LoadAudioEvent(eventName);
-        if (audioEvent != null)
-        {
-            UnwiseAudioManager.PostEvent(audioEvent, UnwiseAudioManager.instance.gameObject);
+            UnwiseAudioManager.PostEvent(eventName);
         }
     }
 

@@ -22,7 +22,6 @@ public class ArrivalSequence : MonoBehaviour
 
     public IEnumerator HoldWhileSceneSettles()
     {
-        ScreenFader.Instance.SetBlackInstant();
         // Realtime, so a paused clock cannot hold the screen black.
         yield return new WaitForSecondsRealtime(settleSeconds);
         yield return ScreenFader.Instance.FadeToClear(resumeFadeSeconds);

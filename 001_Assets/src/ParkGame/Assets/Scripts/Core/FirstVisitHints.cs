@@ -38,7 +38,7 @@ public class FirstVisitHints : MonoBehaviour
     static bool ControlsFree()
     {
         GameFlow flow = GameFlow.instance;
-        return flow != null && flow.StartupReady && !flow.ControlsLocked && !flow.IsPaused
+        return flow != null && !flow.ControlsLocked && !flow.IsPaused
             && Cursor.lockState == CursorLockMode.Locked;
     }
 }

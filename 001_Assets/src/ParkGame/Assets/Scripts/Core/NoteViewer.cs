@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 // Opens a note over the game: its words on a page in the author's hand and ink, or a picture
@@ -170,12 +169,9 @@ public static class NoteViewer
             {
                 return;
             }
+            // Back is on Escape and the pad's cancel, interact on the left click, E and the pad's south.
             GameInputs inputs = GameInputs.Instance;
-            bool back = (inputs != null && inputs.MenuBackPressed)
-                        || (Keyboard.current != null && Keyboard.current[Key.Escape].wasPressedThisFrame);
-            bool click = (inputs != null && inputs.InteractPressed)
-                         || (Mouse.current != null && Mouse.current.leftButton.wasPressedThisFrame);
-            closing |= back || click;
+            closing |= inputs != null && (inputs.MenuBackPressed || inputs.InteractPressed);
         }
 
         // Closed after every Update has run, so the same press neither pauses the game nor
@@ -205,10 +201,6 @@ public static class NoteViewer
             if (GameFlow.instance != null)
             {
                 GameFlow.instance.EndOverlay();
-                if (previousLock == CursorLockMode.Locked)
-                {
-                    GameFlow.instance.LockCursor();
-                }
             }
             if (onClosed != null)
             {

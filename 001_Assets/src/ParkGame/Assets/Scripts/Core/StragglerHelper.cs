@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 // The last few flowers are the hardest to find in a full shop. Once only a handful are left to
@@ -12,7 +13,6 @@ public class StragglerHelper : MonoBehaviour
 
     readonly Dictionary<CarryableItem, ScentPlume> plumes = new Dictionary<CarryableItem, ScentPlume>();
     readonly List<CarryableItem> done = new List<CarryableItem>();
-    float timer;
 
     void Update()
     {
@@ -20,13 +20,6 @@ public class StragglerHelper : MonoBehaviour
         {
             return;
         }
-        timer -= Time.deltaTime;
-        if (timer > 0f)
-        {
-            return;
-        }
-        timer = recheckSeconds;
-
         FlowerProgress.Refresh(recheckSeconds);
         IReadOnlyList<CarryableItem> left = FlowerProgress.Unsorted;
         bool marking = FlowerProgress.Remaining > 0 && FlowerProgress.Remaining <= markAtOrBelow;
@@ -35,7 +28,7 @@ public class StragglerHelper : MonoBehaviour
         done.Clear();
         foreach (KeyValuePair<CarryableItem, ScentPlume> pair in plumes)
         {
-            if (!marking || pair.Key == null || pair.Key.IsHeld || !Contains(left, pair.Key))
+            if (!marking || pair.Key == null || pair.Key.IsHeld || !left.Contains(pair.Key))
             {
                 done.Add(pair.Key);
             }
@@ -55,22 +48,11 @@ public class StragglerHelper : MonoBehaviour
         }
         foreach (CarryableItem flower in left)
         {
-            if (!flower.IsHeld && !plumes.ContainsKey(flower))
+            // The scan can be a moment old: a flower destroyed since (the painter's undo) is passed over.
+            if (flower != null && !flower.IsHeld && !plumes.ContainsKey(flower))
             {
                 plumes[flower] = ScentPlume.Attach(flower);
             }
         }
-    }
-
-    static bool Contains(IReadOnlyList<CarryableItem> list, CarryableItem flower)
-    {
-        for (int i = 0; i < list.Count; i++)
-        {
-            if (list[i] == flower)
-            {
-                return true;
-            }
-        }
-        return false;
     }
 }
