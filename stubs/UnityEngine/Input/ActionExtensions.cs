@@ -35,7 +35,7 @@ namespace UnityEngine.InputSystem
             binding.groups = groups;
             action.InsertBinding(action.bindingArray.Length, binding);
             action.Rebaseline(false);
-            return new BindingSyntax(action, action.bindingArray.Length - 1);
+            return default;
         }
 
         public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite,
@@ -51,16 +51,9 @@ namespace UnityEngine.InputSystem
             return new CompositeSyntax(action, action.bindingArray.Length - 1);
         }
 
+        // Returned as Unity does; the game reads nothing from it.
         public struct BindingSyntax
         {
-            readonly InputAction action;
-            readonly int index;
-
-            internal BindingSyntax(InputAction action, int index)
-            {
-                this.action = action;
-                this.index = index;
-            }
         }
 
         public struct CompositeSyntax
