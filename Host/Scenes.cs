@@ -73,7 +73,6 @@ public static class Scenes
             Flower("Rose_" + (i + 1), FlowerType.Rose, new Vector3(-3f, 0f, 3f) + step, 40f * i, "rose_" + (i + 1));
             Flower("Tulip_" + (i + 1), FlowerType.Tulip, new Vector3(3f, 0f, 3f) - step, -40f * i, "tulip_" + (i + 1));
         }
-        Flower("Daisy_1", FlowerType.Daisy, new Vector3(-1.5f, 0f, 4.5f), 15f, "daisy_1");
 
         // Notes left about the shop; the map on the shelf.
         Note("Note_Dad", "dad", NoteAuthor.Dad, new Vector3(-1.3f, 0.8f, 6.2f));

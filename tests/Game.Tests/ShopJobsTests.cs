@@ -144,23 +144,17 @@ public class ShopJobsTests : GameTest
         Color tint() => tulips.GetComponent<MeshRenderer>().material.GetColor("_BaseColor");
         Assert.Equal(tulips.unfinishedTint, tint());
         Sort("Basket_Tulip", "Tulip_1", "Tulip_2");
-        Assert.Contains("2 / 7 sorted", Screen);
+        Assert.Contains("2 / 6 sorted", Screen);
         Assert.False(tulips.IsCorrectlyFilled);
-        Sort("Basket_Tulip", "Tulip_3");
-        Assert.True(tulips.IsCorrectlyFilled);
-        Assert.Contains("Tulip basket complete!", Screen);
-        Assert.Contains("3 / 7 sorted", Screen);
-        Assert.Equal(Color.white, tint());
-        Assert.Contains("ACH_FIRST_BASKET", Achievements);
 
         var roses = Basket("Basket_Rose");
         int highlight = LayerMask.NameToLayer("Highlight");
-        Sort("Basket_Rose", "Daisy_1");
+        Sort("Basket_Rose", "Tulip_3");
         Do("goto Note_Uncle");
         Engine.Run(0.5f);
         Assert.Equal(highlight, roses.gameObject.layer);
-        Assert.Equal(highlight, Flower("Daisy_1").gameObject.layer);
-        Assert.Contains("3 / 7 sorted", Screen);
+        Assert.Equal(highlight, Flower("Tulip_3").gameObject.layer);
+        Assert.Contains("2 / 6 sorted", Screen);
         Use("Basket_Rose");
         Press("<Keyboard>/r", 0.5f);
         Do("goto Note_Uncle");
@@ -169,11 +163,20 @@ public class ShopJobsTests : GameTest
 
         // Once learned, a new wrong flower only flashes.
         Press("<Keyboard>/q", 1f);
-        Sort("Basket_Rose", "Daisy_1");
+        Sort("Basket_Rose", "Tulip_3");
         Do("goto Note_Uncle");
         Assert.Equal(highlight, roses.gameObject.layer);
         Engine.Run(1f);
         Assert.NotEqual(highlight, roses.gameObject.layer);
+
+        Use("Basket_Rose");
+        Press("<Keyboard>/r", 0.5f);
+        Use("Basket_Tulip", 0.3f);
+        Assert.True(tulips.IsCorrectlyFilled);
+        Assert.Contains("Tulip basket complete!", Screen);
+        Assert.Contains("3 / 6 sorted", Screen);
+        Assert.Equal(Color.white, tint());
+        Assert.Contains("ACH_FIRST_BASKET", Achievements);
     }
 
     // Walks the pad's selection over the paint card's swatch grid (rows of five) and presses it.
@@ -345,6 +348,7 @@ public class ShopJobsTests : GameTest
         Assert.Contains("ACH_SHOP_OPEN", Achievements);
         Engine.Run(2f);
         Assert.Contains("The shop is open. Welcome to your first day!", Screen);
+        Assert.Contains("6 / 6 sorted", Screen);
         Assert.Equal(1f, sign.SpinProgress);
 
         Engine.Reset();

@@ -84,21 +84,21 @@ public class WorldHelpersTests : GameTest
     public void J28_DebugTools_PainterPerfHudPanShotAndMilestones()
     {
         Start("FlowerShop", 3f);
-        Assert.Contains("flowers: 7", Screen);
+        Assert.Contains("flowers: 6", Screen);
         Do("goto FlowerTable");
         Press("<Keyboard>/f8");
         Do("hold <Mouse>/leftButton");
         Engine.Run(0.4f);
         Do("release <Mouse>/leftButton");
         Engine.Run(0.6f);
-        Assert.Contains("flowers: 17", Screen);
+        Assert.Contains("flowers: 16", Screen);
         Press("<Keyboard>/backspace");
         Engine.Run(0.6f);
-        Assert.Contains("flowers: 12", Screen);
+        Assert.Contains("flowers: 11", Screen);
         Press("<Mouse>/rightButton");
         Press("<Mouse>/leftButton");   // stamps the held one and takes up the next
         Engine.Run(0.6f);
-        Assert.Contains("flowers: 14", Screen);
+        Assert.Contains("flowers: 13", Screen);
 
         var pan = Object.FindFirstObjectByType<PanShot>();
         Assert.Equal(pan.pointA.position, pan.transform.position);
