@@ -98,6 +98,15 @@ public class AudioTests : GameTest
         Assert.True(humSource.isPlaying);
         Engine.Run(0.2f);
         Assert.False(humSource.isPlaying);
+        hum.Play(host, 0, 0);
+        unwise.Stop("hum", 0.5f, 1f);   // the fade begins once the delay is over
+        Engine.Run(0.4f);
+        Assert.Equal(1f, humSource.volume);
+        Engine.Run(0.6f);
+        Assert.True(humSource.isPlaying);
+        Assert.InRange(humSource.volume, 0.4f, 0.6f);
+        Engine.Run(0.6f);
+        Assert.False(humSource.isPlaying);
 
         var ding = Asset("ding", 0.5f);
         ding.Play(host, 1f, 0);
@@ -208,18 +217,21 @@ public class AudioTests : GameTest
             container.entries = new List<UnwisePlayableAsset>();
             for (int i = 0; i < count; i++) container.entries.Add(Asset("step" + i, 0.2f));
             var seen = new HashSet<string>();
-            bool repeated = false;
+            container.pitchModRange = 0.3f;
+            bool repeated = false, pitched = false;
             string last = null;
             for (int i = 0; i < 60; i++)
             {
                 container.Play(host, 0, 0);
                 string clip = source.managedAudioSources[container.name].clip.name;
+                pitched |= source.managedAudioSources[container.name].pitch != 1f;
                 repeated |= clip == last;
                 seen.Add(clip);
                 last = clip;
             }
             Assert.Equal(count, seen.Count);
             Assert.Equal(count == 2, repeated);
+            Assert.True(pitched);   // the container's own pitch range
         }
     }
 
@@ -244,6 +256,10 @@ public class AudioTests : GameTest
         UnwiseAudioManager.SetState("surface", "grass", host);
         container.Play(host, 0, 0);
         Assert.Equal("wood", source.managedAudioSources["floor"].clip.name);
+        Engine.Run(0.5f);
+        container.allowOverlap = true;   // a second play joins the first instead of restarting it
+        container.Play(host, 0, 0);
+        Assert.InRange(source.managedAudioSources["floor"].time, 0.45f, 0.55f);
     }
 
     static UnwiseMusicAsset Music(string name, float header, float loop)

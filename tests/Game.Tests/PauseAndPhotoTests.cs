@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -126,10 +127,12 @@ public class PauseAndPhotoTests : GameTest
         Press("<Keyboard>/e");
         Engine.Run(0.5f);
         Assert.Contains("Photo saved: Photo_", Screen);
+        Press("<Keyboard>/e");   // a second shot in the same second keeps the first
+        Engine.Run(0.5f);
         string shots = Path.Combine(DataFolder, "Screenshots");
-        for (int i = 0; i < 200 && !(Directory.Exists(shots) && Directory.GetFiles(shots).Length > 0 && new FileInfo(Directory.GetFiles(shots)[0]).Length > 8); i++) System.Threading.Thread.Sleep(20);   // written off the main thread
+        for (int i = 0; i < 200 && !(Directory.Exists(shots) && Directory.GetFiles(shots).Length > 1 && Directory.GetFiles(shots).All(f => new FileInfo(f).Length > 8)); i++) System.Threading.Thread.Sleep(20);   // written off the main thread
         string[] photos = Directory.GetFiles(shots, "Photo_*.png");
-        Assert.Single(photos);
+        Assert.Equal(2, photos.Length);
         Assert.Equal(0x89, File.ReadAllBytes(photos[0])[0]);
 
         Press("<Keyboard>/escape");

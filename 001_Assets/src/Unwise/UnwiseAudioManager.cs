@@ -214,7 +214,7 @@ public class UnwiseAudioManager : MonoBehaviour {
 		instance.currentAmbienceDelayPlayTimes = new List<float>();
 		for(int i = 0; i<newSet.OneOffSets.Length; i++){
 			instance.currentAmbienceDelayLengths.Add(UnityEngine.Random.Range(0, newSet.OneOffSets[i].waitRange_highEnd));
-			instance.currentAmbienceDelayPlayTimes.Add(Time.time+instance.currentAmbienceDelayLengths[i]);
+			instance.currentAmbienceDelayPlayTimes.Add(Time.time);
 		}
 	}
 	

@@ -176,15 +176,17 @@ public class UnwiseAudioSource : MonoBehaviour {
 			return;
 		}
 		
-		volumeTargets[playableName] = new float[] {
-			0,
-			(1/fadeTime)*managedAudioSources[playableName].volume
-		};
+		if(delay==0){
+			volumeTargets[playableName] = new float[] {
+				0,
+				(1/fadeTime)*managedAudioSources[playableName].volume
+			};
+		}
 		if(delay==0 && fadeTime==0){
 			managedAudioSources[playableName].Stop();
 			managedAudioSources[playableName].clip = null;
 		}else if(delay!=0){
-			StartCoroutine(StopAfterDelay(managedAudioSources[playableName], delay));
+			StartCoroutine(StopAfterDelay(playableName, managedAudioSources[playableName], delay, fadeTime));
 		}else if(fadeTime!=0){
 			if(!isUpdatingVolumes){
 				StartCoroutine(UpdateVolumes());
@@ -198,10 +200,14 @@ public class UnwiseAudioSource : MonoBehaviour {
 		isUpdatingVolumes = false;
 	}
 
-	IEnumerator StopAfterDelay(AudioSource source, float delay){
+	IEnumerator StopAfterDelay(string playableName, AudioSource source, float delay, float fadeTime){
 		yield return new WaitForSecondsRealtime(delay);
 		if(source == null){
 			Debug.LogWarning("[UnwiseAudio] Skipped delayed Stop — AudioSource was destroyed during the delay window on " + gameObject.name + ".");
+			yield break;
+		}
+		if(fadeTime!=0){
+			Stop(playableName, 0, fadeTime);
 			yield break;
 		}
 		source.Stop();
@@ -225,6 +231,9 @@ public class UnwiseAudioSource : MonoBehaviour {
 			everythingsUpdatedSir = true;
 			foreach(KeyValuePair<string, AudioSource> pair in managedAudioSources){
 				AudioSource source = managedAudioSources[pair.Key];
+				if(source == null){
+					continue;
+				}
 				float[] targetFloats = volumeTargets[pair.Key];
 				source.volume = Mathf.MoveTowards(source.volume, targetFloats[0], targetFloats[1]*Time.deltaTime);
 				if(source.volume == 0){

@@ -62,7 +62,7 @@ public class LockBox : Interactable
     [ContextMenu("Preview: Snap Lid Closed")]
     private void PreviewSnapLidClosed()
     {
-        if (lid != null && lidClosedRotation != default)
+        if (lid != null && !lidClosedRotation.Equals(default(Quaternion)))
             lid.localRotation = lidClosedRotation;
     }
 

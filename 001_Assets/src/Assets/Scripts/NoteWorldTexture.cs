@@ -59,7 +59,7 @@ public static partial class NoteWorldTexture
     public static void Release(ReadableNote note)
     {
         Entry entry;
-        if (note == null || !entries.TryGetValue(note, out entry)) return;
+        if ((object)note == null || !entries.TryGetValue(note, out entry)) return;
         entries.Remove(note);
         if (entry.material != null) entry.material.SetTexture(BaseMapProperty, entry.bakedTexture);
         DestroyTexture(entry);

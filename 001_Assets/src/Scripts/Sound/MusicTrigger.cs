@@ -19,6 +19,7 @@ public class MusicTrigger : MonoBehaviour
 
         if (delayForTrigger > 0f)
         {
+            inTrigger = true;
             StartCoroutine(DelayAndDoIt());
             return;
         }

@@ -63,6 +63,7 @@ public class ShopMusicPlayer : MonoBehaviour
     {
         if (tracks.Count == 0 || liveSpeakers.Count == 0) return;
         BuildPlayOrder();
+        if (playOrder.Count == 0) return;
         currentClip = TakeNextClip();
         double now = AudioSettings.dspTime;
         double start = now + Mathf.Max(0.1f, firstTrackDelay);

@@ -165,7 +165,7 @@ public class PhotoMode : MonoBehaviour
         cam.focusDistance = originalFocusDistance;
         cam.nearClipPlane = originalNearClipPlane;
 
-        if (volume != null) { Destroy(volume.gameObject); volume = null; }
+        if (volume != null) { Destroy(volume.profile); Destroy(volume.gameObject); volume = null; }
         if (canvas != null) { Destroy(canvas.gameObject); canvas = null; }
         if (shell != null) { shell.SetActiveForPhotoMode(false); shell = null; }
         Time.timeScale = 1f;
@@ -546,7 +546,7 @@ public class PhotoMode : MonoBehaviour
 
         string folder = ScreenshotFolder();
         string path = System.IO.Path.Combine(folder,
-            "Photo_" + System.DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".png");
+            "Photo_" + System.DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".png");
 
         float held = 0f;
         while (held < blinkHold)

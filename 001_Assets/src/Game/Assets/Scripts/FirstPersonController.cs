@@ -81,9 +81,13 @@ public class FirstPersonController : MonoBehaviour
 			return;
 		}
 
-		// While look input is not live (menu open or cursor free), the zoom blend resets.
+		// While look input is not live (menu open or cursor free), the zoom blend and the view reset.
 		if (!inputLive)
 		{
+			if (zoomBlend > 0f)
+			{
+				viewCamera.fieldOfView = baseFieldOfView;
+			}
 			zoomBlend = 0f;
 			return;
 		}

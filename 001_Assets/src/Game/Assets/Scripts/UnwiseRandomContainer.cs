@@ -48,6 +48,7 @@ public class UnwiseRandomContainer : UnwisePlayableAsset
 			}
 			entryData.volumeMod += volumeMod;
 			entryData.pitchMod += pitchMod;
+			entryData.pitchModRange += pitchModRange;
 			entryData.playableName = name;
 			entryData.allowOverlap = allowOverlap || entryData.allowOverlap;
 			source.Play(entryData, delay, fadeTime);

@@ -35,6 +35,7 @@ public class UnwiseSwitchContainer : UnwisePlayableAsset
 		entryData.volumeMod += volumeMod;
 		entryData.pitchMod += pitchMod;
 		entryData.pitchModRange += pitchModRange;
+		entryData.allowOverlap = allowOverlap || entryData.allowOverlap;
 		entryData.playableName = name;
 		source.Play(entryData, delay, fadeTime);
 	}
@@ -61,6 +62,7 @@ public class UnwiseSwitchContainer : UnwisePlayableAsset
 		entryData.volumeMod += volumeMod;
 		entryData.pitchMod += pitchMod;
 		entryData.pitchModRange += pitchModRange;
+		entryData.allowOverlap = allowOverlap || entryData.allowOverlap;
 		return entryData;
 	}
 }
