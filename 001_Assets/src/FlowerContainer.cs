@@ -216,12 +216,12 @@ public class FlowerContainer : MonoBehaviour
     void PaintToMatchBasket(CarryableItem item, Transform slot)
     {
         if (item.flowerType != acceptedType) return;
-        if (!BasketPaint.TryGet(this, out FlowerPattern.Mode mode, paintColours, out int offset)) return;
+        if (!BasketPaint.TryGet(this, out FlowerPattern.Mode mode, paintColours, out int seed)) return;
         FlowerTint tint = item.GetComponent<FlowerTint>();
         if (tint == null || !tint.HasSwatchMaterials) return;
         paintSlots.Clear();
         foreach (Transform s in slotsParent) paintSlots.Add(s);
-        FlowerPattern.Assign(mode, paintColours, name, paintSlots, offset, paintPerSlot);
+        FlowerPattern.Assign(mode, paintColours, name, paintSlots, seed, paintPerSlot);
         int idx = slot.GetSiblingIndex();
         if (idx < paintPerSlot.Count) tint.ApplySwatch(paintPerSlot[idx]);
     }

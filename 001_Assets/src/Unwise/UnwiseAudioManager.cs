@@ -75,11 +75,11 @@ public class UnwiseAudioManager : MonoBehaviour {
 			mixerGroupsStartingVolume = new Dictionary<string, float>();
 			mixerGroupsTargetVolume = new Dictionary<string, float[]>();
 			for(int i = 0; i<mixerNames.Length; i++){
-				float roomTone = 1;
-				mainMixer.GetFloat($"{mixerNames[i]}_Volume", out roomTone);
-				mixerGroupsStartingVolume[mixerNames[i]] = roomTone;
+				float startingVolume = 1;
+				mainMixer.GetFloat($"{mixerNames[i]}_Volume", out startingVolume);
+				mixerGroupsStartingVolume[mixerNames[i]] = startingVolume;
 				mixerGroupsTargetVolume[mixerNames[i]] = new float[] {
-					roomTone,
+					startingVolume,
 					100
 				};
 			}

@@ -57,13 +57,13 @@ public class KeyBindingsMenu : MonoBehaviour
 
         rowBindings.Clear();
         rowKeyLabels.Clear();
-        var toggleRows = new List<Selectable>();
-        var memoryBankRows = new List<Selectable>();
+        var leftColumn = new List<Selectable>();
+        var rightColumn = new List<Selectable>();
 
         // Photo mode bindings fill the right column and the rest the left, each column from the top down.
         foreach (var binding in GameInputs.Instance.KeyBindings)
         {
-            var column = binding.photoMode ? memoryBankRows : toggleRows;
+            var column = binding.photoMode ? rightColumn : leftColumn;
             float x = binding.photoMode ? RightColumnX : LeftColumnX;
             float y = FirstRowY - column.Count * RowPitch;
             column.Add(CreateRow(binding, new Vector2(x, y)));
@@ -81,10 +81,10 @@ public class KeyBindingsMenu : MonoBehaviour
 
         if (showHints) MenuHintBar.Create(canvas.transform, true);
 
-        LinkNavigation(toggleRows, memoryBankRows, resetButton, backButton);
+        LinkNavigation(leftColumn, rightColumn, resetButton, backButton);
         RefreshKeyLabels();
 
-        MenuNavigation.Attach(canvas.gameObject, list, toggleRows[0], Close);
+        MenuNavigation.Attach(canvas.gameObject, list, leftColumn[0], Close);
     }
 
     /// <summary>A row that starts the rebinding. Its label and key name live in one row containing both.</summary>

@@ -31,7 +31,7 @@ public static partial class NoteWorldTexture
     class Entry
     {
         public Material material;
-        public Texture bakedTexture;
+        public Texture originalTexture;
         public RenderTexture texture;
         public string language;
     }
@@ -61,7 +61,7 @@ public static partial class NoteWorldTexture
         Entry entry;
         if ((object)note == null || !entries.TryGetValue(note, out entry)) return;
         entries.Remove(note);
-        if (entry.material != null) entry.material.SetTexture(BaseMapProperty, entry.bakedTexture);
+        if (entry.material != null) entry.material.SetTexture(BaseMapProperty, entry.originalTexture);
         DestroyTexture(entry);
     }
 
@@ -98,7 +98,7 @@ public static partial class NoteWorldTexture
             var renderer = note.GetComponentInChildren<MeshRenderer>(true);
             if (renderer == null) return;
             entry = new Entry { material = renderer.material };
-            entry.bakedTexture = entry.material.GetTexture(BaseMapProperty);
+            entry.originalTexture = entry.material.GetTexture(BaseMapProperty);
             entries[note] = entry;
         }
         if (entry.texture != null && entry.language == GameLanguage.Current) return;
@@ -176,11 +176,11 @@ public static partial class NoteWorldTexture
             inkMaterial.hideFlags = HideFlags.HideAndDontSave;
         }
         inkMaterial.mainTexture = ink;
-        bool converted = false;
+        bool alphaOnly = false;
         var atlas = ink as Texture2D;
-        if (atlas != null && atlas.format == TextureFormat.Alpha8) converted = true;
+        if (atlas != null && atlas.format == TextureFormat.Alpha8) alphaOnly = true;
         inkMaterial.SetVector("_TextureSampleAdd",
-            converted ? new Vector4(1f, 1f, 1f, 0f) : Vector4.zero);
+            alphaOnly ? new Vector4(1f, 1f, 1f, 0f) : Vector4.zero);
         return inkMaterial;
     }
 

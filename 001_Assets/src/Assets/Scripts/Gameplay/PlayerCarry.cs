@@ -168,7 +168,7 @@ public class PlayerCarry : MonoBehaviour
         // What do we paint? The flowers on display in the aimed container, or the flower the
         // player is carrying. Nothing here means nothing to colour.
         FlowerContainer target = aimedContainer;
-        List<FlowerTint> bloom = new List<FlowerTint>();
+        List<FlowerTint> flowers = new List<FlowerTint>();
         FlowerType speciesHint;
 
         if (target != null)
@@ -178,14 +178,14 @@ public class PlayerCarry : MonoBehaviour
                 if (slot.childCount > 0)
                 {
                     var tint = slot.GetChild(0).GetComponent<FlowerTint>();
-                    if (tint != null) bloom.Add(tint);
+                    if (tint != null) flowers.Add(tint);
                 }
             }
             speciesHint = target.acceptedType;
         }
         else if (aimedItem == null && SelectedItem != null)
         {
-            bloom.Add(SelectedItem.GetComponent<FlowerTint>());
+            flowers.Add(SelectedItem.GetComponent<FlowerTint>());
             speciesHint = SelectedItem.flowerType;
         }
         else
@@ -193,7 +193,7 @@ public class PlayerCarry : MonoBehaviour
             return;
         }
 
-        paintMenu.Open(bloom, speciesHint, target);
+        paintMenu.Open(flowers, speciesHint, target);
         PromptTutor.Used(HudAction.Paint);
     }
 
@@ -224,8 +224,8 @@ public class PlayerCarry : MonoBehaviour
         if (sign == null) return;
 
         // An interactable on another object above the collider owns it; the caption is not its account.
-        Interactable asked = touched.collider.GetComponentInParent<Interactable>();
-        if (asked != null && asked.gameObject != sign.gameObject) return;
+        Interactable owner = touched.collider.GetComponentInParent<Interactable>();
+        if (owner != null && owner.gameObject != sign.gameObject) return;
 
         aimedSign = sign;
         aimedSignDistance = touched.distance;

@@ -160,9 +160,9 @@ public class FlowerWaker : MonoBehaviour
             return;
         }
 
-        Vector3 tooFast = body.linearVelocity;
-        tooFast.y = 0f;
-        if (tooFast.magnitude > kickSpeed * 0.5f)
+        Vector3 flatVelocity = body.linearVelocity;
+        flatVelocity.y = 0f;
+        if (flatVelocity.magnitude > kickSpeed * 0.5f)
         {
             return;
         }

@@ -456,10 +456,10 @@ public static class RuntimeUI
         };
 
         text.color = PlaqueTextColor;
-        PlaqueButton pulse = button.gameObject.AddComponent<PlaqueButton>();
-        pulse.label = text;
-        pulse.normalTextColor = PlaqueTextColor;
-        pulse.highlightedTextColor = PlaqueHighlightedTextColor;
+        PlaqueButton plaque = button.gameObject.AddComponent<PlaqueButton>();
+        plaque.label = text;
+        plaque.normalTextColor = PlaqueTextColor;
+        plaque.highlightedTextColor = PlaqueHighlightedTextColor;
     }
 
     /// <summary>
