@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Utilities;
 
 public class GameInputs : MonoBehaviour
 {
@@ -223,7 +222,7 @@ public class GameInputs : MonoBehaviour
             {
                 continue;
             }
-            InputActionRebindingExtensions.ApplyBindingOverride(binding.action, binding.bindingIndex, saved);
+            binding.action.ApplyBindingOverride(binding.bindingIndex, saved);
             anyLoaded = true;
         }
         // Saved bindings that share one key between two actions fall back to the defaults.
@@ -282,12 +281,12 @@ public class GameInputs : MonoBehaviour
     {
         if (path == binding.defaultPath)
         {
-            InputActionRebindingExtensions.RemoveBindingOverride(binding.action, binding.bindingIndex);
+            binding.action.RemoveBindingOverride(binding.bindingIndex);
             PlayerPrefs.DeleteKey(KeyBindingPref(binding));
         }
         else
         {
-            InputActionRebindingExtensions.ApplyBindingOverride(binding.action, binding.bindingIndex, path);
+            binding.action.ApplyBindingOverride(binding.bindingIndex, path);
             PlayerPrefs.SetString(KeyBindingPref(binding), path);
         }
     }
@@ -297,7 +296,7 @@ public class GameInputs : MonoBehaviour
     {
         foreach (KeyBinding binding in keyBindings)
         {
-            InputActionRebindingExtensions.RemoveBindingOverride(binding.action, binding.bindingIndex);
+            binding.action.RemoveBindingOverride(binding.bindingIndex);
             PlayerPrefs.DeleteKey(KeyBindingPref(binding));
         }
         KeyBindingsVersion++;
@@ -326,8 +325,7 @@ public class GameInputs : MonoBehaviour
         // Keep the menu-back cancel binding on the platform's cancel button.
         if (menuBackAction.bindings[1].effectivePath != PlatformMenuInput.CancelPath)
         {
-            InputActionRebindingExtensions.ApplyBindingOverride(
-                menuBackAction, 1, PlatformMenuInput.CancelPath);
+            menuBackAction.ApplyBindingOverride(1, PlatformMenuInput.CancelPath);
         }
         TrackActiveDevice();
     }
@@ -445,8 +443,7 @@ public class GameInputs : MonoBehaviour
 
     public void RestrictDevices(InputDevice[] devices)
     {
-        gameplayActions.devices = new System.Nullable<ReadOnlyArray<InputDevice>>(
-            (ReadOnlyArray<InputDevice>)devices);
+        gameplayActions.devices = devices;
     }
 
     void OnDestroy()

@@ -65,8 +65,7 @@ public class ShopMusicPlayer : MonoBehaviour
         BuildPlayOrder();
         if (playOrder.Count == 0) return;
         currentClip = TakeNextClip();
-        double now = AudioSettings.dspTime;
-        double start = now + Mathf.Max(0.1f, firstTrackDelay);
+        double start = AudioSettings.dspTime + Mathf.Max(0.1f, firstTrackDelay);
         ScheduleOnSlot(activeSlot, currentClip, start);
         currentTrackEndDsp = start + ClipSeconds(currentClip);
     }
