@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The studio's other game, as a picture with a plaque under it in a bottom corner of the title screen.
-// Choosing it opens the game's store page.
+// Choosing it opens the studio's page on the store.
 public static class OtherGamePromo
 {
     const string StoreUrl = "https://store.steampowered.com/developer/cytator";

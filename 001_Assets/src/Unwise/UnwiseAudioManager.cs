@@ -37,7 +37,7 @@ public class UnwiseAudioManager : MonoBehaviour {
 	
 	//ambient audio sets stash as many as you like, for easy access
 	//coming from multiple scenes / sources
-	//use the 'AmbientAudioBox' compoenent tp automatically register
+	//use the 'AmbientSceneCatalog' compoenent tp automatically register
 	//an ambience set for an area of the map, or you can call the 
 	//register/unregister methods manually
 	private Dictionary<AmbientAudioSet, int> stashedAmbientAudioSets = new Dictionary<AmbientAudioSet, int>();

@@ -1,15 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// Procedurally drawn sprites for the picture palace.
+/// Procedurally drawn UI sprites.
 ///
-/// Every sprite the hall needs is painted here, pixel by pixel, so the
-/// project ships without texture assets and every sprite shares one
-/// house look: warm white, like chalk drawn on the wall by hand.
-/// Gameplay sprites (tick) sit opaque, against which the prop can't be
-/// missed whether the bulb lights it warm or the dark swallows it.
+/// Every sprite the menus and captions need is painted here, pixel by pixel,
+/// so the project ships without texture assets and every sprite shares one
+/// house look: warm white, like chalk drawn by hand.
+/// Gameplay sprites (tick) sit opaque.
 /// Atmosphere sprites (columns, washes) fade to nothing at every edge,
-/// so stacked in the air they read as light rather than paper.
+/// so stacked they read as light rather than paper.
 /// </summary>
 public static class ChalkSprites
 {
@@ -22,10 +21,7 @@ public static class ChalkSprites
     const float SoftColumnFalloffX = 64f;
     const float SoftColumnFalloffY = 90f;
 
-    /// <summary>A chalk key: ring head, long stem, two teeth. The key you
-    /// carry in your hand card is this shape; the glyphs you can unlock
-    /// ON the wall are keyholes. Claim-or-key pairing is what makes the
-    /// two impossible to confuse.</summary>
+    /// <summary>A chalk key: ring head, long stem, two teeth.</summary>
     public static Sprite Key
     {
         get

@@ -3,11 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// A canvas menu with buttons; WarrantPrompt for "what do you want".
-///
-/// Freeze peel needs this: there, the ice is the prop, and a PC gets
-/// told which buttons exist - guessing by bumping an unlabelled sheet
-/// would be the exact chalk-reading game the quiz minigames are not.
+/// A canvas menu with one button per option; the picked index goes to the
+/// caller, or -1 when backed out.
 /// </summary>
 public class ChoiceMenu : MonoBehaviour
 {

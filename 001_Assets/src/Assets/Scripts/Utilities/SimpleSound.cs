@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Audio;
 
-// One-shot sound, no Prefab needed. Play("Audio/SFX/stepNorm") works anywhere; DestroyAfterTime
+// One-shot sound, no Prefab needed. Play("Audio/SFX/stepNorm", "SFX") works anywhere; DestroyAfterTime
 // tidies the throwaway source up afterwards. A missing clip only logs a warning.
 public static class SimpleSound
 {
